@@ -45,16 +45,23 @@ namespace SmartFlow
             string sheetName = (argu as ModelForThread).sheetName;
             string filePath = (argu as ModelForThread).filePath;
 
-            // The early returns happen before TaskCallBack. A caller waiting on the callback gets
-            // none when there are no records or no file was chosen.
-            if (iCount <= 0) return;
+            // With no records or no file chosen, TaskCallBack still runs so the caller is released.
+            if (iCount <= 0)
+            {
+                TaskCallBack();
+                return;
+            }
 
             if (string.IsNullOrEmpty(filePath))
             {
                 filePath = GetSaveFilePath();
             }
 
-            if (string.IsNullOrEmpty(filePath)) return;
+            if (string.IsNullOrEmpty(filePath))
+            {
+                TaskCallBack();
+                return;
+            }
 
             // UpdateUIDelegate and TaskCallBack are static and are invoked without null checks, so
             // both must be assigned before this method runs.
@@ -138,13 +145,14 @@ namespace SmartFlow
             // i is both the sheet row index and the serial number. It carries on across pages, so
             // page two continues from where page one stopped.
             double i = 1;
-            for (int m = 0; m < iCount / 100; m++)
+            // The last part page is read too: 150 rows are two pages.
+            for (int m = 0; m < (iCount + 99) / 100; m++)
             {
                 // m is the zero-based page passed to the query. An empty page stops the export
                 // early.
                 ObservableCollection<ExportData> list = Common_SQLite.OffLine_ExportLogByBatchByPage(strBatch, m);
 
-                if (list.Count <= 0)
+                if (list == null || list.Count <= 0)
                 {
                     break;
                 }

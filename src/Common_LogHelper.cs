@@ -16,6 +16,10 @@ namespace SmartFlow
         /// have a file path.
         /// </summary>
         public static string LogFile = "";
+        /// <summary>
+        /// 写日志锁
+        /// </summary>
+        private static readonly object LogLock = new object();
         #endregion
         #region 方法
 
@@ -61,11 +65,10 @@ namespace SmartFlow
             text = text + "\r\n";
             try
             {
-                using (StreamWriter sw = new StreamWriter(LogFile, true, System.Text.Encoding.UTF8))
+                // One shared lock, so appends from several threads are serialized.
+                lock (LogLock)
                 {
-                    // The lock is taken on a writer created in this call, so concurrent callers
-                    // never contend for it; appends from several threads are not serialized by it.
-                    lock (sw)
+                    using (StreamWriter sw = new StreamWriter(LogFile, true, System.Text.Encoding.UTF8))
                     {
                         sw.Write(DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss] ") + text);
                     }

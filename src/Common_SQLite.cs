@@ -217,6 +217,60 @@ namespace SmartFlow
             return true;
         }
 
+        /// <summary>
+        /// 插入一条记录数据
+        /// </summary>
+        /// <param name="exportData">记录数据</param>
+        /// <returns></returns>
+        public static bool OffLine_InsertLog(ExportData exportData)
+        {
+            bool bCheck;
+            bCheck = CheckOffLineDB();
+            if (!bCheck) return false;
+
+            SQLiteConnection oleConn = null;
+            try
+            {
+                using (oleConn = new SQLiteConnection(OffLineDB))
+                {
+                    lock (oleConn)
+                    {
+                        oleConn.Open();
+                        string strComand = "insert into MFC(id,BatchName,ByteChanel,FlowData,FlowAllData,FlowTemperature,FlowType,RecordTime) " +
+                            "values(@id,@BatchName,@ByteChanel,@FlowData,@FlowAllData,@FlowTemperature,@FlowType,@RecordTime);";
+                        SQLiteCommand oleCmd = new SQLiteCommand(oleConn);
+                        oleCmd.CommandText = strComand;
+                        oleCmd.Parameters.AddWithValue("@id", Guid.NewGuid().ToString());
+                        oleCmd.Parameters.AddWithValue("@BatchName", exportData.BatchName);
+                        oleCmd.Parameters.AddWithValue("@ByteChanel", exportData.ByteChannel);
+                        oleCmd.Parameters.AddWithValue("@FlowData", exportData.DFlow);
+                        oleCmd.Parameters.AddWithValue("@FlowAllData", exportData.DAllFlow);
+                        oleCmd.Parameters.AddWithValue("@FlowTemperature", exportData.DTemperature);
+                        oleCmd.Parameters.AddWithValue("@FlowType", exportData.StrFlowType);
+                        oleCmd.Parameters.AddWithValue("@RecordTime", exportData.dtRecordTime);
+                        oleCmd.ExecuteNonQuery();
+                        oleConn.Close();
+                    }
+
+                }
+            }
+            catch (Exception oleEx)
+            {
+                //关闭连接
+                if (oleConn != null)
+                {
+                    lock (oleConn)
+                    {
+                        oleConn.Close();
+                    }
+                }
+                Common_LogHelper.WriteLine("Database：" + oleEx.Message);
+                return false;
+            }
+
+            return true;
+        }
+
 
         /// <summary>
         /// 查询已经存储的日志批次

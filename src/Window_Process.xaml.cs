@@ -115,15 +115,4 @@ namespace SmartFlow
             }));
         }
     }
-
-    /// <summary>
-    /// 在线程方法中处理数据
-    /// </summary>
-    public class ModelForThread
-    {
-        public int iCount { get; set; }//迭代次数
-        public string strBatch { get; set; }//批次
-        public string sheetName { get; set; }//表名
-        public string filePath { get; set; }//表格位置
-    }
 }
