@@ -109,24 +109,9 @@ namespace SmartFlow
             {
                 if (dm.ByteChannel == model.ByteChannel)
                 {
-                    // The list offers 95% down to 25%, but only 75, 50 and 25 are mapped; every
-                    // other choice sends 25.
+                    // The list offers 95% down to 25%; the chosen percentage is sent, e.g. "95%" sends 95.
                     var stRange = Combo_Range.SelectedValue;
-                    switch (stRange.ToString())
-                    {
-                        case "75%":
-                            SetFlow(75);
-                            break;
-                        case "50%":
-                            SetFlow(50);
-                            break;
-                        case "25%":
-                            SetFlow(25);
-                            break;
-                        default:
-                            SetFlow(25);
-                            break;
-                    }
+                    SetFlow(Convert.ToInt32(stRange.ToString().TrimEnd('%')));
                     break;
                 }
             }
