@@ -33,7 +33,7 @@ namespace SmartFlow
             ChanelData _model = (ChanelData)this.DataContext;
             _model.SchelTime = dtSchel;
             _model._B_IsAutoSchel = true;
-            DateTimeOK?.Invoke(txt_DateTime.Text.Trim());
+            if (DateTimeOK != null) DateTimeOK(txt_DateTime.Text.Trim());
         }
     }
 }
