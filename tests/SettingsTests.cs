@@ -42,7 +42,7 @@ namespace SmartFlow.Tests
         }
 
         [Fact]
-        public void FlowData_KeepsSccmAndScalesOtherUnits()
+        public void FlowDataSccmRule_AndHexText()
         {
             Assert.Equal(1.5m, new FlowData(1.5m, true).ISCCMFlow);
             Assert.Equal(1500m, new FlowData(1.5m, false).ISCCMFlow);
