@@ -49,9 +49,12 @@ namespace SmartFlow
             //1 日志文件路径，不存在则自动创建
             //2 追加方式写入
             //3 字符编码
-            using (StreamWriter sw = new StreamWriter(LogFile, true, System.Text.Encoding.UTF8))
+            lock (LogLock)
             {
-                sw.Write(DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss] ") + text);
+                using (StreamWriter sw = new StreamWriter(LogFile, true, System.Text.Encoding.UTF8))
+                {
+                    sw.Write(DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss] ") + text);
+                }
             }
         }
         /// <summary>

@@ -307,7 +307,7 @@ namespace SmartFlow
                     {
                         if (!_bIsDestroy)
                             if (CommonData._bIsLoaded) SystemErrorInformation("Invalid COM");
-                        return true;
+                        return false;
                     }
 
                     if (_SerialPort1.IsOpen)
@@ -494,9 +494,8 @@ namespace SmartFlow
                     string strRTS = cfa.AppSettings.Settings[_StrUse + "RTS电信号"].Value;
                     if (!string.IsNullOrEmpty(strRTS))
                     {
-                        // Values that are not "true" or "false" are ignored. The flag is then used
-                        // only when the next port is created, since RtsEnable and DtrEnable were
-                        // already set above.
+                        // Values that are not "true" or "false" are ignored. The flags are applied
+                        // to the port once both are read.
                         if (bool.TryParse(strRTS, out blRes))
                             _bRTS = Convert.ToBoolean(strRTS);
                     }
@@ -511,6 +510,8 @@ namespace SmartFlow
                             _bDTR = Convert.ToBoolean(strDTR);
                     }
                 }
+                _SerialPort1.RtsEnable = _bRTS;
+                _SerialPort1.DtrEnable = _bDTR;
                 //适用协议
                 if (cfa.AppSettings.Settings[_StrUse + "协议"] != null)
                 {
@@ -761,11 +762,10 @@ namespace SmartFlow
                 try
                 {
                     int iBytes = sp.BytesToRead;
-                    // The event can fire with nothing to read. That is treated as an end of stream
-                    // and the partial buffer is cleared.
+                    // The event can fire with nothing to read, when an earlier call already took the
+                    // bytes; the partial frame in the buffer is kept.
                     if (iBytes <= 0)
                     {
-                        iLength = 0;
                         return;
                     }
                     // Appending is only allowed while the total stays at or under 1024. Past that,
@@ -775,7 +775,8 @@ namespace SmartFlow
                     {
                         iLength = 0;
                     }
-                    sp.Read(buf_DataReceived, iLength, iBytes);
+                    // Read may return fewer bytes than were reported, so only those are counted.
+                    iBytes = sp.Read(buf_DataReceived, iLength, iBytes);
                     if (iBytes <= 0) return;
                     iLength += iBytes;
                     //判断是否数据量达到标准，如果未到直接返回.
@@ -1101,7 +1102,8 @@ namespace SmartFlow
             // Inserting at index 0 means this command is the next one ThreadSendData writes, ahead
             // of the queued ones.
             if (ComData._bIsOpen)
-                _List_Command.Insert(0, byt);
+                lock (_List_Command)
+                    _List_Command.Insert(0, byt);
         }
         /// <summary>
         /// 添加数据
@@ -1112,18 +1114,22 @@ namespace SmartFlow
             // with nothing returned to the caller.
             if (ComData._bIsOpen)
             {
-                //判断是否重复
-                foreach (byte[] d in _List_Command)
+                // The send thread removes the head under the same lock.
+                lock (_List_Command)
                 {
-                    // Duplicates are found by comparing hex text, so two arrays with the same
-                    // bytes count as one command.
-                    string str = byteToHexStr(d);
-                    string strTemp = byteToHexStr(byt);
-                    if (str == strTemp) return;
+                    //判断是否重复
+                    foreach (byte[] d in _List_Command)
+                    {
+                        // Duplicates are found by comparing hex text, so two arrays with the same
+                        // bytes count as one command.
+                        string str = byteToHexStr(d);
+                        string strTemp = byteToHexStr(byt);
+                        if (str == strTemp) return;
+                    }
+                    // The count is checked before adding, so the queue can hold at most 1001 entries.
+                    if (_List_Command.Count > 1000) return;
+                    _List_Command.Add(byt);
                 }
-                // The count is checked before adding, so the queue can hold at most 1001 entries.
-                if (_List_Command.Count > 1000) return;
-                _List_Command.Add(byt);
             }
         }
         /// <summary>

@@ -15,6 +15,7 @@ namespace SmartFlow.Tests
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
                 "<add key=\"Interval\" value=\"200\"/><add key=\"MinInterval\" value=\"60\"/>" +
                 "<add key=\"System Timeout\" value=\"900\"/><add key=\"Special Agreement\" value=\"A, B\"/>" +
+                "<add key=\"RTS电信号\" value=\"true\"/><add key=\"COM Port Baud Rate\" value=\"19200\"/>" +
                 "</appSettings></configuration>");
             CommonData._iInterval = 50;
             CommonData._iMinInterval = 100;
@@ -26,6 +27,12 @@ namespace SmartFlow.Tests
             Assert.Equal(60, CommonData._iMinInterval);
             Assert.Equal(5000, CommonData._iTimeout);
             Assert.Equal("A, B", CommonData._Str_SpecialAgreement);
+
+            // The port settings come from the same file; the signal reaches the port on the first read.
+            ComData.InitConfig();
+            Assert.True(ComData._SerialPort1.RtsEnable);
+            Assert.False(ComData._SerialPort1.DtrEnable);
+            Assert.Equal(19200, ComData._SerialPort1.BaudRate);
         }
 
         [Fact]
