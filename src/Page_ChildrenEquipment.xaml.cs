@@ -369,7 +369,7 @@ namespace SmartFlow
             }
 
             //设置的大小 
-            int iFlow = (int)dFlow;
+            int iFlow = (int)Math.Round(dFlow);
 
             // A write of three registers from 0x21: a 6-byte payload whose first two bytes are
             // zero, then the value as a big-endian 32-bit integer, then the CRC.
@@ -432,7 +432,7 @@ namespace SmartFlow
             info._D_FamenSet = (decimal)dFamen;
 
             //设置的大小 
-            int iFamen = (int)(dFamen * 100);
+            int iFamen = (int)Math.Round(dFamen * 100);
 
             // A write of four registers from 0x21 with an 8-byte payload: a first register of
             // 0x0003, a zero word, then the opening as a big-endian 32-bit integer.
@@ -522,10 +522,15 @@ namespace SmartFlow
             ChanelData info = (ChanelData)this.DataContext;
 
             // Nonzero values below 1% of full range are refused. For a 500 range, 0 and anything
-            // from 5 to 500 pass, and 0.5 is refused. Negative values pass both checks.
+            // from 5 to 500 pass, and 0.5 is refused. Negative values are refused.
             if (dHeat > 0 && dHeat < info._D_AllRange / 100)
             {
                 MessageBox.Show("Flow value from 0 to 1% of full range cannot be set, except for 0 and 1.");
+                return;
+            }
+            else if (dHeat < 0)
+            {
+                MessageBox.Show("Flow value cannot be negative!");
                 return;
             }
             else if (dHeat > info._D_AllRange)
@@ -580,6 +585,11 @@ namespace SmartFlow
             if (dHeat > 0 && dHeat < 1)
             {
                 MessageBox.Show("Valve opening percentage from 0 to 1% cannot be set, except for 0 and 1.");
+                return;
+            }
+            else if (dHeat < 0)
+            {
+                MessageBox.Show("Valve opening percentage cannot be negative! ");
                 return;
             }
             else if (dHeat > 100)

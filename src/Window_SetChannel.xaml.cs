@@ -47,6 +47,8 @@ namespace SmartFlow
             _Timer_Command.Interval = TimeSpan.FromMilliseconds(50);
             _Timer_Command.IsEnabled = true;
             _Timer_Command.Start();
+            // Stopped with the window, so the dispatcher lets it go.
+            Closed += (s, e) => _Timer_Command.Stop();
         }
 
         private void _Timer_Command_Tick(object sender, EventArgs e)

@@ -118,22 +118,16 @@ namespace SmartFlow
                 return;
             }
 
-            // The port is closed before its name and baud rate change, then reopened below.
-            if (ComData._SerialPort1 != null)
-                ComData.CloseCom();
-
             var stComPort = (string)(Combo_Com.SelectedValue);
             // Pulls "COM3" out of "USB Serial Port (COM3)"; if either bracket is missing, the
-            // method returns without reopening the port.
+            // method returns and the port stays as it was.
             int n1 = stComPort.IndexOf("(COM");
-            int n2 = stComPort.IndexOf(")", n1, StringComparison.CurrentCultureIgnoreCase);
+            int n2 = stComPort.IndexOf(")", Math.Max(n1, 0), StringComparison.CurrentCultureIgnoreCase);
             if (n1 < 0 || n2 < 0) { return; }
             var n3 = n2 - (n1 + 1);
             if (n3 <= 0)
                 return;
             stComPort = stComPort.Substring(n1 + 1, n3);
-            ComData._ComPort = stComPort;
-            ComData._SerialPort1.PortName = stComPort;
 
 
             var strComBaudRate = (string)(Combo_Bate.SelectedValue);
@@ -145,6 +139,17 @@ namespace SmartFlow
                     MessageBox.Show("Illegal baud rate! ");
                     return;
                 }
+                // Every known device is told the new rate while the port still runs at the rate
+                // the devices listen at.
+                foreach (var ch in CommonData._ListData)
+                {
+                    SetCom(ch.ByteChannel, Convert.ToInt32(strComBaudRate));
+                }
+                // The port is closed before its name and baud rate change, then reopened below.
+                if (ComData._SerialPort1 != null)
+                    ComData.CloseCom();
+                ComData._ComPort = stComPort;
+                ComData._SerialPort1.PortName = stComPort;
                 ComData._SerialPort1.BaudRate = Convert.ToInt32(strComBaudRate);
             }
             else
@@ -154,14 +159,6 @@ namespace SmartFlow
             }
 
             ComData.OpenCom();
-
-
-            // Every known device is told the new rate after the port is already reopened at that
-            // rate.
-            foreach (var ch in CommonData._ListData)
-            {
-                SetCom(ch.ByteChannel, ComData._SerialPort1.BaudRate);
-            }
 
             Close();
         }
@@ -214,7 +211,21 @@ namespace SmartFlow
             bytesStatus[6] = b[0];
             bytesStatus[7] = b[1];
 
-            CommonData.InsertList(bytesStatus);
+            // Written at once rather than queued, since the port changes rate right after; the
+            // send interval follows so the device answers before the next frame.
+            if (!ComData._bIsOpen) return;
+            lock (CommonData._List_Command)
+            {
+                try
+                {
+                    ComData._SerialPort1.Write(bytesStatus, 0, bytesStatus.Length);
+                }
+                catch (Exception ex)
+                {
+                    Common_LogHelper.WriteLine("COM：" + ex.Message);
+                }
+            }
+            System.Threading.Thread.Sleep(CommonData._iMinInterval);
         }
 
         //回车

@@ -34,6 +34,8 @@ namespace SmartFlow
             this._Timer_Command.Interval = TimeSpan.FromMilliseconds(50);//50ms间隔来触发
             this._Timer_Command.IsEnabled = true;
             this._Timer_Command.Start();
+            // Stopped with the window, so the dispatcher lets it go.
+            this.Closed += (s, e) => this._Timer_Command.Stop();
         }
 
         private void _Timer_Command_Tick(object sender, EventArgs e)
@@ -164,18 +166,19 @@ namespace SmartFlow
 
             // The read frame never varies, so an identical request already in the queue is not
             // added a second time.
-            foreach (byte[] b in CommonData._List_Command)
+            lock (CommonData._List_Command)
             {
-                string strOld = CommonData.byteToHexStr(b);
-                string strNew = CommonData.byteToHexStr(Bytes_Get_Address);
-                if (strOld == strNew) return;
+                foreach (byte[] b in CommonData._List_Command)
+                {
+                    string strOld = CommonData.byteToHexStr(b);
+                    string strNew = CommonData.byteToHexStr(Bytes_Get_Address);
+                    if (strOld == strNew) return;
+                }
             }
             CommonData.InsertList(Bytes_Get_Address);
         }
         private void Click_SetAddress(object sender, RoutedEventArgs e)
         {
-            _bIsWait = true;
-            this._dtStartTime = DateTime.Now;//当前时间
             EventSetAddress();
         }
         /// <summary>
@@ -230,13 +233,14 @@ namespace SmartFlow
             byte[] crc1 = BitConverter.GetBytes(i1);
             Bytes_Set_Address[6] = crc1[0];
             Bytes_Set_Address[7] = crc1[1];
+            // The reply is awaited only once the frame is queued.
+            _bIsWait = true;
+            this._dtStartTime = DateTime.Now;//当前时间
             CommonData.InsertList(Bytes_Set_Address);
         }
 
         private void Click_SetBautRate(object sender, RoutedEventArgs e)
         {
-            _bIsWait = true;
-            this._dtStartTime = DateTime.Now;//当前时间
             EventSetBautRate();
         }
         /// <summary>
@@ -327,13 +331,19 @@ namespace SmartFlow
 
             // An identical pending baud-rate frame is not queued twice. Frames for a different
             // address or rate are still queued.
-            foreach (byte[] b in CommonData._List_Command)
+            lock (CommonData._List_Command)
             {
-                string strOld = CommonData.byteToHexStr(b);
-                string strNew = CommonData.byteToHexStr(Bytes_Set_BautRate);
-                if (strOld == strNew) return;
+                foreach (byte[] b in CommonData._List_Command)
+                {
+                    string strOld = CommonData.byteToHexStr(b);
+                    string strNew = CommonData.byteToHexStr(Bytes_Set_BautRate);
+                    if (strOld == strNew) return;
+                }
             }
             
+            // The reply is awaited only once the frame is queued.
+            _bIsWait = true;
+            this._dtStartTime = DateTime.Now;//当前时间
             CommonData.InsertList(Bytes_Set_BautRate);
         }
     }
