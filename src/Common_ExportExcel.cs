@@ -85,7 +85,7 @@ namespace SmartFlow
             font.IsBold = true;
             style.SetFont(font);
 
-            XSSFCellStyle doubleCellStyle = (XSSFCellStyle)workbook.CreateCellStyle();
+            ICellStyle doubleCellStyle = workbook.CreateCellStyle();
             doubleCellStyle.Alignment = HorizontalAlignment.Center;
             doubleCellStyle.VerticalAlignment = VerticalAlignment.Center;
             doubleCellStyle.FillForegroundColor = 50;
@@ -199,9 +199,10 @@ namespace SmartFlow
             try
             {
                 //创建文件 
-                FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
-                workbook.Write(file);
-                file.Dispose();
+                using (FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+                {
+                    workbook.Write(file);
+                }
             }
             catch (Exception ex)
             {
@@ -375,9 +376,10 @@ namespace SmartFlow
             }
 
             //创建文件 
-            FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
-            workbook.Write(file);
-            file.Dispose();
+            using (FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+            {
+                workbook.Write(file);
+            }
 
             sheet = null;
             row = null;
@@ -422,7 +424,7 @@ namespace SmartFlow
             font.IsBold = true;
             style.SetFont(font);
 
-            XSSFCellStyle doubleCellStyle = (XSSFCellStyle)workbook.CreateCellStyle();
+            ICellStyle doubleCellStyle = workbook.CreateCellStyle();
             doubleCellStyle.Alignment = HorizontalAlignment.Center;
             doubleCellStyle.VerticalAlignment = VerticalAlignment.Center;
             doubleCellStyle.FillForegroundColor = 50;
@@ -507,17 +509,19 @@ namespace SmartFlow
                 i++;
             }
 
-            // A write failure is logged and not rethrown.
+            // A write failure is logged, not rethrown, and returns false.
             try
             {
                 //创建文件 
-                FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
-                workbook.Write(file);
-                file.Dispose();
+                using (FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+                {
+                    workbook.Write(file);
+                }
             }
             catch (Exception ex)
             {
                 Common_LogHelper.WriteLine("Export the EXCEL：" + ex.Message);
+                return false;
             }
             finally
             {
@@ -650,15 +654,17 @@ namespace SmartFlow
             for (int i = (headerRowIndex + 1); i <= sheet.LastRowNum; i++)
             {
                 IRow row = sheet.GetRow(i);
-                // A row is skipped when it is missing or when the first cell it actually holds has
-                // empty text. Cells[0] is the first stored cell, not necessarily column A.
-                if (row != null && !string.IsNullOrEmpty(row.Cells[0].StringCellValue))
+                // A row is skipped when it is missing, holds no cell, or when the first cell it
+                // actually holds has empty text. Cells[0] is the first stored cell, not necessarily
+                // column A, and may hold a number.
+                if (row != null && row.Cells.Count > 0 && !string.IsNullOrEmpty(row.Cells[0].ToString()))
                 {
                     DataRow dataRow = dataTable.NewRow();
-                    for (int j = row.FirstCellNum; j < cellCount; j++)
+                    // Table columns count from the header's first cell.
+                    for (int j = headerRow.FirstCellNum; j < cellCount; j++)
                     {
                         if (row.GetCell(j) != null)
-                            dataRow[j] = row.GetCell(j).ToString();
+                            dataRow[j - headerRow.FirstCellNum] = row.GetCell(j).ToString();
                     }
                     dataTable.Rows.Add(dataRow);
                 }
@@ -723,9 +729,10 @@ namespace SmartFlow
             }
 
             //创建文件 
-            FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
-            workbook.Write(file);
-            file.Dispose();
+            using (FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+            {
+                workbook.Write(file);
+            }
             sheet = null;
             row = null;
             workbook = null;
@@ -820,9 +827,9 @@ namespace SmartFlow
                         {
                             day = "0" + day;
                         }
-                        // The year is always put after "20", so two-digit years land in 2000–2099.
-                        // Parts "5", "7", "3" give "2003-05-07".
-                        strTime = "20" + year + "-" + month + "-" + day;
+                        // A two-digit year is put after "20", so it lands in 2000–2099; a four-digit
+                        // year stays. Parts "5", "7", "3" give "2003-05-07".
+                        strTime = (year.Length == 4 ? "" : "20") + year + "-" + month + "-" + day;
                         outTime = Convert.ToDateTime(strTime);
                     }
                 }

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.IO;
+using System.Linq;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace SmartFlow.Tests
@@ -33,6 +36,11 @@ namespace SmartFlow.Tests
             Assert.Equal(150, table.Rows.Count);
             Assert.Equal("150", table.Rows[149]["序号"]);
             Assert.Equal("2026-03-01 10:02:29", table.Rows[149]["记录时间"]);
+
+            // The older binary format takes the same styles.
+            string xls = Path.Combine(Root, "b1.xls");
+            RunPagedExport(150, xls);
+            Assert.Equal(150, new Common_ExportExcel().ImportFromExcel(xls, "B1", 0).Rows.Count);
         }
 
         [Fact]
@@ -61,6 +69,11 @@ namespace SmartFlow.Tests
             Assert.Equal("1.5", table.Rows[0]["瞬时流量"]);
             // A reading that is no number leaves its cell empty.
             Assert.Equal(DBNull.Value, table.Rows[1]["瞬时流量"]);
+            string xls = Path.Combine(Root, "rows.xls");
+            Assert.True(Common_ExportExcel.ExportToExcel(rows, "rows", xls));
+            Assert.Equal(2, new Common_ExportExcel().ImportFromExcel(xls, "rows", 0).Rows.Count);
+            // A file that cannot be written is no success.
+            Assert.False(Common_ExportExcel.ExportToExcel(rows, "rows", Path.Combine(Root, "missing", "rows.xlsx")));
 
             string generic = Path.Combine(Root, "generic.xlsx");
             List<ExportData> list = new List<ExportData>(rows);
@@ -73,6 +86,28 @@ namespace SmartFlow.Tests
             DataTable back = new Common_ExportExcel().ImportFromExcel(generic, "data", 0);
             Assert.Equal(new object[] { "3", "2.5" }, back.Rows[1].ItemArray);
             Assert.Null(new Common_ExportExcel().ExportToExcel(new List<ExportData>(), headers, "data", generic));
+        }
+
+        [Fact]
+        public void Import_ReadsNumbersAndHeadersPastColumnA()
+        {
+            string file = Path.Combine(Root, "typed.xlsx");
+            IWorkbook workbook = new XSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet("data");
+            IRow header = sheet.CreateRow(0);
+            header.CreateCell(1).SetCellValue("通道");
+            header.CreateCell(2).SetCellValue("气体类型");
+            IRow first = sheet.CreateRow(1);
+            first.CreateCell(1).SetCellValue(3);
+            first.CreateCell(2).SetCellValue("N2");
+            sheet.CreateRow(2);
+            using (FileStream stream = File.Create(file))
+            {
+                workbook.Write(stream);
+            }
+
+            DataTable table = new Common_ExportExcel().ImportFromExcel(file, "data", 0);
+            Assert.Equal(new object[] { "3", "N2" }, Assert.Single(table.Rows.Cast<DataRow>()).ItemArray);
         }
 
         [Fact]
