@@ -752,9 +752,9 @@ namespace SmartFlow
             //(index - 1) / 26，这样的话，AZ-AZ之間的除法数刚好是0到25的在26个数量级之内，而不经常-1的话，会是BA到BZ是26-51.因此，前两位数是这个计算问题。
             for (; index > 0; index = (index - 1) / 26)
             {
-                int num = index % LETTER_COUNT;//取余数
-                if (num == 0) num = LETTER_COUNT;
-                result[times++] = (char)('A' + num - 1);
+                int remainder = index % LETTER_COUNT;//取余数
+                if (remainder == 0) remainder = LETTER_COUNT;
+                result[times++] = (char)('A' + remainder - 1);
             }
             StringBuilder sb = new StringBuilder(times);
 

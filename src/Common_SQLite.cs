@@ -378,14 +378,14 @@ namespace SmartFlow
 
                             while (oleSDReader.Read())
                             {
-                                LogData logDATAO = new LogData();
-                                logDATAO.LogName = item;
+                                LogData logData = new LogData();
+                                logData.LogName = item;
                                 // For a batch with no rows the aggregate returns NULL, ToString
                                 // gives an empty string and DateTime.Parse throws, so the whole
                                 // call returns null.
-                                logDATAO.LogMinTime = DateTime.Parse(oleSDReader[0].ToString());
-                                logDATAO.LogMaxTime = DateTime.Parse(oleSDReader[1].ToString());
-                                LogCollection.Add(logDATAO);
+                                logData.LogMinTime = DateTime.Parse(oleSDReader[0].ToString());
+                                logData.LogMaxTime = DateTime.Parse(oleSDReader[1].ToString());
+                                LogCollection.Add(logData);
                             }
 
                             oleSDReader.Close();
@@ -521,17 +521,17 @@ namespace SmartFlow
                         int iCount = -1;
                         while (oleSDReader.Read())
                         {
-                            int ValueINT = -1;
+                            int iValue = -1;
                             if (string.IsNullOrEmpty(oleSDReader[0].ToString()))
                             {
                                 iCount = 0;
                                 break;
                             }
                             // The value is parsed twice; TryParse already holds the result in
-                            // ValueINT, and Convert.ToInt32 sees the same text.
-                            if (Int32.TryParse(oleSDReader[0].ToString(), out ValueINT))
+                            // iValue, and Convert.ToInt32 sees the same text.
+                            if (Int32.TryParse(oleSDReader[0].ToString(), out iValue))
                             {
-                                ValueINT = Convert.ToInt32(oleSDReader[0].ToString());
+                                iValue = Convert.ToInt32(oleSDReader[0].ToString());
                             }
                             else
                             {
@@ -539,7 +539,7 @@ namespace SmartFlow
                                 break;
                             }
 
-                            iCount = ValueINT;
+                            iCount = iValue;
                             break;
                         }
                         oleSDReader.Close();

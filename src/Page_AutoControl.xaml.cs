@@ -37,9 +37,9 @@ namespace SmartFlow
                 // Here the page is taken from the NavigationService, while RefreshPage reads
                 // Frame.Content; both are expected to give the navigated child page.
                 Page_ChildrenAutoControl childPage = (Page_ChildrenAutoControl)frameItem.NavigationService.Content;
-                ChanelData model1 = (ChanelData)childPage.DataContext;
+                ChanelData childModel = (ChanelData)childPage.DataContext;
 
-                if (model1 == model)
+                if (childModel == model)
                 {
                     MainTab.Items.Remove(tabItem);
                     break;
@@ -71,9 +71,9 @@ namespace SmartFlow
             frameItem.VerticalAlignment = VerticalAlignment.Top;
             frameItem.HorizontalContentAlignment = HorizontalAlignment.Left;
             frameItem.VerticalContentAlignment = VerticalAlignment.Top;
-            Page_ChildrenAutoControl page_ChildrenChart = new Page_ChildrenAutoControl();
-            page_ChildrenChart.DataContext = model;
-            frameItem.NavigationService.Navigate(page_ChildrenChart);
+            Page_ChildrenAutoControl page_ChildrenAutoControl = new Page_ChildrenAutoControl();
+            page_ChildrenAutoControl.DataContext = model;
+            frameItem.NavigationService.Navigate(page_ChildrenAutoControl);
             tabItem.Content = frameItem;
 
             MainTab.Items.Add(tabItem);
@@ -120,9 +120,9 @@ namespace SmartFlow
                 frameItem.VerticalAlignment = VerticalAlignment.Top;
                 frameItem.HorizontalContentAlignment = HorizontalAlignment.Left;
                 frameItem.VerticalContentAlignment = VerticalAlignment.Top;
-                Page_ChildrenAutoControl page_ChildrenChart = new Page_ChildrenAutoControl();
-                page_ChildrenChart.DataContext = item;
-                frameItem.NavigationService.Navigate(page_ChildrenChart);
+                Page_ChildrenAutoControl page_ChildrenAutoControl = new Page_ChildrenAutoControl();
+                page_ChildrenAutoControl.DataContext = item;
+                frameItem.NavigationService.Navigate(page_ChildrenAutoControl);
                 tabItem.Content = frameItem;
 
                 MainTab.Items.Add(tabItem);

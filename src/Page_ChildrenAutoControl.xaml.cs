@@ -126,11 +126,11 @@ namespace SmartFlow
                         }
 
                         _bIsOk = false;
-                        double _iInterval = -1;
-                        if (double.TryParse(strTemp[1], out _iInterval))
+                        double _dbTime = -1;
+                        if (double.TryParse(strTemp[1], out _dbTime))
                         {
-                            _iInterval = Convert.ToDouble(strTemp[1]);
-                            if (_iInterval >= 0)
+                            _dbTime = Convert.ToDouble(strTemp[1]);
+                            if (_dbTime >= 0)
                             {
                                 _bIsOk = true;
                             }
@@ -141,7 +141,7 @@ namespace SmartFlow
                         }
 
 
-                        AutoControl model = new AutoControl(_dbFlow, _iInterval);
+                        AutoControl model = new AutoControl(_dbFlow, _dbTime);
                         // Entries are appended to whatever List_AutoControl already holds; nothing
                         // is cleared first.
                         _model.List_AutoControl.Add(model);

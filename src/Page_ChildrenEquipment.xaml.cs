@@ -75,9 +75,9 @@ namespace SmartFlow
             // The CRC covers only the first 6 bytes; its two low bytes go in little-endian order,
             // low byte first, as BitConverter gives them on little-endian hardware.
             UInt32 crc16 = CRC.crc16tablefast(btyRead, 6);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyRead[6] = crc161[0];
-            btyRead[7] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyRead[6] = bytCRC[0];
+            btyRead[7] = bytCRC[1];
 
             // Reads are appended to the shared send queue, while writes further down use
             // InsertList, so a queued write is not held behind pending polls.
@@ -98,9 +98,9 @@ namespace SmartFlow
             btyRead[5] = 0x0A;
 
             UInt32 crc16 = CRC.crc16tablefast(btyRead, 6);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyRead[6] = crc161[0];
-            btyRead[7] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyRead[6] = bytCRC[0];
+            btyRead[7] = bytCRC[1];
 
             CommonData.AddList(btyRead);
         }
@@ -119,9 +119,9 @@ namespace SmartFlow
             btyRead[5] = 0x02;
 
             UInt32 crc16 = CRC.crc16tablefast(btyRead, 6);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyRead[6] = crc161[0];
-            btyRead[7] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyRead[6] = bytCRC[0];
+            btyRead[7] = bytCRC[1];
 
             CommonData.AddList(btyRead);
         }
@@ -337,9 +337,9 @@ namespace SmartFlow
             btyRead[5] = 0x10;
 
             UInt32 crc16 = CRC.crc16tablefast(btyRead, 6);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyRead[6] = crc161[0];
-            btyRead[7] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyRead[6] = bytCRC[0];
+            btyRead[7] = bytCRC[1];
 
             CommonData.AddList(btyRead);
         }
@@ -389,9 +389,9 @@ namespace SmartFlow
             btyWrite[12] = (byte)(iFlow & 0xFF);
 
             UInt32 crc16 = CRC.crc16tablefast(btyWrite, 13);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyWrite[13] = crc161[0];
-            btyWrite[14] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyWrite[13] = bytCRC[0];
+            btyWrite[14] = bytCRC[1];
 
             CommonData.InsertList(btyWrite);
         }
@@ -410,9 +410,9 @@ namespace SmartFlow
             btyWrite[5] = 0x00;
 
             UInt32 crc16 = CRC.crc16tablefast(btyWrite, 6);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyWrite[6] = crc161[0];
-            btyWrite[7] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyWrite[6] = bytCRC[0];
+            btyWrite[7] = bytCRC[1];
 
 
             CommonData.InsertList(btyWrite);
@@ -454,9 +454,9 @@ namespace SmartFlow
             btyWrite[14] = (byte)(iFamen & 0xFF);
 
             UInt32 crc16 = CRC.crc16tablefast(btyWrite, 15);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyWrite[15] = crc161[0];
-            btyWrite[16] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyWrite[15] = bytCRC[0];
+            btyWrite[16] = bytCRC[1];
 
             CommonData.InsertList(btyWrite);
 
@@ -477,9 +477,9 @@ namespace SmartFlow
             btyWrite[5] = 0x03;
 
             UInt32 crc16 = CRC.crc16tablefast(btyWrite, 6);
-            byte[] crc161 = BitConverter.GetBytes(crc16);
-            btyWrite[6] = crc161[0];
-            btyWrite[7] = crc161[1];
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            btyWrite[6] = bytCRC[0];
+            btyWrite[7] = bytCRC[1];
 
             CommonData.InsertList(btyWrite);
         }
@@ -504,14 +504,14 @@ namespace SmartFlow
                 return;
             }
 
-            string strHeat = txt_Flow.Text.Trim();
-            Double dHeat = -1;
+            string strFlow = txt_Flow.Text.Trim();
+            Double dFlow = -1;
 
             //判断输入的是否是数字类 
-            if (Double.TryParse(strHeat, out dHeat))
+            if (Double.TryParse(strFlow, out dFlow))
             {
-                // TryParse has already filled dHeat, so this second parse gives the same value.
-                dHeat = Convert.ToDouble(strHeat);
+                // TryParse has already filled dFlow, so this second parse gives the same value.
+                dFlow = Convert.ToDouble(strFlow);
             }
             else
             {
@@ -523,23 +523,23 @@ namespace SmartFlow
 
             // Nonzero values below 1% of full range are refused. For a 500 range, 0 and anything
             // from 5 to 500 pass, and 0.5 is refused. Negative values are refused.
-            if (dHeat > 0 && dHeat < info._D_AllRange / 100)
+            if (dFlow > 0 && dFlow < info._D_AllRange / 100)
             {
                 MessageBox.Show("Flow value from 0 to 1% of full range cannot be set, except for 0 and 1.");
                 return;
             }
-            else if (dHeat < 0)
+            else if (dFlow < 0)
             {
                 MessageBox.Show("Flow value cannot be negative!");
                 return;
             }
-            else if (dHeat > info._D_AllRange)
+            else if (dFlow > info._D_AllRange)
             {
                 MessageBox.Show("Flow value cannot exceed the maximum range!");
                 return;
             }
 
-            SetFlow(info.ByteChannel, dHeat);
+            SetFlow(info.ByteChannel, dFlow);
 
             // The box is cleared only after a value has been queued; after a refused value the
             // input is left in place to correct.
@@ -567,13 +567,13 @@ namespace SmartFlow
                 return;
             }
 
-            string strHeat = txt_Famen.Text.Trim();
-            Double dHeat = -1;
+            string strFamen = txt_Famen.Text.Trim();
+            Double dFamen = -1;
 
             //判断输入的是否是数字类 
-            if (Double.TryParse(strHeat, out dHeat))
+            if (Double.TryParse(strFamen, out dFamen))
             {
-                dHeat = Convert.ToDouble(strHeat);
+                dFamen = Convert.ToDouble(strFamen);
             }
             else
             {
@@ -582,17 +582,17 @@ namespace SmartFlow
             }
 
             //设置的值只能是 1 ~ 100 之间的数值,设置的值时小于1的数值是，数据不允许设置 
-            if (dHeat > 0 && dHeat < 1)
+            if (dFamen > 0 && dFamen < 1)
             {
                 MessageBox.Show("Valve opening percentage from 0 to 1% cannot be set, except for 0 and 1.");
                 return;
             }
-            else if (dHeat < 0)
+            else if (dFamen < 0)
             {
                 MessageBox.Show("Valve opening percentage cannot be negative! ");
                 return;
             }
-            else if (dHeat > 100)
+            else if (dFamen > 100)
             {
                 MessageBox.Show("Valve opening percentage must be a value less than or equal to 100! ");
                 return;
@@ -600,7 +600,7 @@ namespace SmartFlow
 
             ChanelData info = (ChanelData)this.DataContext;
 
-            SetFamen(info.ByteChannel, dHeat);
+            SetFamen(info.ByteChannel, dFamen);
 
             txt_Famen.Text = "";
         }

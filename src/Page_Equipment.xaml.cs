@@ -128,8 +128,8 @@ namespace SmartFlow
 
         private void Click_Test(object sender, System.Windows.RoutedEventArgs e)
         {
-            System.Windows.Controls.Button __sou = (System.Windows.Controls.Button)sender;
-            System.Windows.Controls.StackPanel pan = (System.Windows.Controls.StackPanel)__sou.Parent;
+            System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
+            System.Windows.Controls.StackPanel pan = (System.Windows.Controls.StackPanel)btn.Parent;
             System.Windows.Controls.TextBlock txt = (System.Windows.Controls.TextBlock)pan.FindName("txt_Byte");
             // Matches on header text ("Device" plus channel, as AddModel sets it); the removal
             // itself is left to EventRemovePage.

@@ -67,9 +67,9 @@ namespace SmartFlow
 
         private void Click_SetGraphicsChannel(object sender, System.Windows.RoutedEventArgs e)
         {
-            Window_SetGraphicsChannel win_SetChract = new Window_SetGraphicsChannel();
-            win_SetChract.Closing += Win_SetGraphicsChannelClosing;
-            win_SetChract.ShowDialog();
+            Window_SetGraphicsChannel win_SetGraphicsChannel = new Window_SetGraphicsChannel();
+            win_SetGraphicsChannel.Closing += Win_SetGraphicsChannelClosing;
+            win_SetGraphicsChannel.ShowDialog();
         }
 
         /// <summary>
@@ -79,8 +79,8 @@ namespace SmartFlow
         private void Win_SetGraphicsChannelClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             RefreshGraphics();
-            Window_SetGraphicsChannel win_SetChract = (Window_SetGraphicsChannel)sender;
-            win_SetChract.Closing -= Win_SetGraphicsChannelClosing;
+            Window_SetGraphicsChannel win_SetGraphicsChannel = (Window_SetGraphicsChannel)sender;
+            win_SetGraphicsChannel.Closing -= Win_SetGraphicsChannelClosing;
         }
     }
 }

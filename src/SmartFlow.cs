@@ -790,32 +790,32 @@ namespace SmartFlow
                     while (iLength >= 2)
                     {
                         bool blFind = false;
-                        foreach (int ii in _ListMessageLength)
+                        foreach (int iMessageLength in _ListMessageLength)
                         {
                             // The list is in ascending order, so once one length exceeds iLength
                             // every later one would too, and the scan can stop.
-                            if (ii < 2) break;
-                            if (iLength < ii) break;
+                            if (iMessageLength < 2) break;
+                            if (iLength < iMessageLength) break;
 
-                            byte[] bytBuf = new byte[ii];
+                            byte[] bytBuf = new byte[iMessageLength];
                             //这里要做一个计数的操作
-                            Array.Copy(buf_DataReceived, iLength - ii, bytBuf, 0, ii);
+                            Array.Copy(buf_DataReceived, iLength - iMessageLength, bytBuf, 0, iMessageLength);
                             // The CRC covers everything except the two trailing check bytes.
-                            uint iFcs = CRC.crc16tablefast(bytBuf, (uint)ii - 2);
+                            uint iFcs = CRC.crc16tablefast(bytBuf, (uint)iMessageLength - 2);
                             // BitConverter follows machine byte order, so on little-endian hosts
-                            // bytFlag[0] is the low byte of the CRC. That byte must match the
+                            // bytCRC[0] is the low byte of the CRC. That byte must match the
                             // second-to-last frame byte.
-                            byte[] bytFlag = BitConverter.GetBytes(iFcs);
-                            Byte chrH = bytFlag[0];
-                            Byte chrL = bytFlag[1];
-                            if (chrH == bytBuf[ii - 2] && chrL == bytBuf[ii - 1])
+                            byte[] bytCRC = BitConverter.GetBytes(iFcs);
+                            Byte chrL = bytCRC[0];
+                            Byte chrH = bytCRC[1];
+                            if (chrL == bytBuf[iMessageLength - 2] && chrH == bytBuf[iMessageLength - 1])
                             {
                                 CommonData._DT_ReceiveTime = DateTime.Now;
 
                                 blFind = true;
                                 // The frame is taken off the tail by shrinking the length. The
                                 // bytes are left in place and get overwritten by the next Read.
-                                iLength -= ii;
+                                iLength -= iMessageLength;
                                 //从缓冲区清除
                                 DataInformation(bytBuf);
 
@@ -1191,13 +1191,13 @@ namespace SmartFlow
                 }
                 if (cfa.AppSettings.Settings["Version"] != null)
                 {
-                    _StrCor = cfa.AppSettings.Settings["Version"].Value;
+                    _StrVersion = cfa.AppSettings.Settings["Version"].Value;
                 }
             }
 
         }
 
-        public static string _StrNo = "无", _StrSN = "无", _StrCor = "无";
+        public static string _StrNo = "无", _StrSN = "无", _StrVersion = "无";
 
         /// <summary>
         ///   byte[]转换成16进制的字符串

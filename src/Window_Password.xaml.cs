@@ -66,21 +66,21 @@ namespace SmartFlow
                 return;
             }
 
-            var m = (ChanelData)this.DataContext;
-            if (String.IsNullOrEmpty(m._Str_SN))
+            var model = (ChanelData)this.DataContext;
+            if (String.IsNullOrEmpty(model._Str_SN))
             {
                 MessageBox.Show("The device is not working properly! ");
                 return;
             }
             // Substring below needs at least four characters, so shorter serials are rejected here
             // rather than throwing.
-            if (m._Str_SN.Length <4)
+            if (model._Str_SN.Length <4)
             {
                 MessageBox.Show("Exception in system information! ");
                 return;
             }
 
-            string stSN = m._Str_SN;
+            string stSN = model._Str_SN;
             // The password is the last four characters of the serial, e.g. serial "FM20481357"
             // gives "1357".
             stSN = stSN.Substring(stSN.Length - 4);

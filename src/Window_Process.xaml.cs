@@ -52,11 +52,11 @@ namespace SmartFlow
                 filePath = this._Str_filePath
             };
             Common_ExportExcel common_ExportExcel = new Common_ExportExcel();
-            Thread thProductNoise = new Thread(new ParameterizedThreadStart(Common_ExportExcel.ExportToExcelByPageForThread));
+            Thread thExport = new Thread(new ParameterizedThreadStart(Common_ExportExcel.ExportToExcelByPageForThread));
             // A background thread does not keep the process running after the last window closes.
-            thProductNoise.IsBackground = true;//改为后台线程，杜绝当线程未结束时，界面点击关闭时，子线程仍在运行
-            thProductNoise.SetApartmentState(ApartmentState.STA);
-            thProductNoise.Start(_Model);//传入ModelForThread对象实参
+            thExport.IsBackground = true;//改为后台线程，杜绝当线程未结束时，界面点击关闭时，子线程仍在运行
+            thExport.SetApartmentState(ApartmentState.STA);
+            thExport.Start(_Model);//传入ModelForThread对象实参
         }
 
         #region 界面移动窗口

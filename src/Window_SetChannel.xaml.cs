@@ -151,12 +151,12 @@ namespace SmartFlow
             bytesStatus[9] = (byte)(iFlow >> 8 & 0xFF);
             bytesStatus[10] = (byte)(iFlow & 0xFF);
 
-            // The CRC goes low byte first; BitConverter is little-endian on the platform, so b[0]
-            // is the low byte.
+            // The CRC goes low byte first; BitConverter is little-endian on the platform, so
+            // bytCRC[0] is the low byte.
             uint crc16 = CRC.crc16tablefast(bytesStatus, 11);
-            byte[] b = System.BitConverter.GetBytes(crc16);
-            bytesStatus[11] = b[0];
-            bytesStatus[12] = b[1];
+            byte[] bytCRC = System.BitConverter.GetBytes(crc16);
+            bytesStatus[11] = bytCRC[0];
+            bytesStatus[12] = bytCRC[1];
             CommonData.InsertList(bytesStatus);
         }
 
@@ -174,9 +174,9 @@ namespace SmartFlow
             bytesStatus[5] = 0x00;
 
             uint crc16 = CRC.crc16tablefast(bytesStatus, 6);
-            byte[] b = System.BitConverter.GetBytes(crc16);
-            bytesStatus[6] = b[0];
-            bytesStatus[7] = b[1];
+            byte[] bytCRC = System.BitConverter.GetBytes(crc16);
+            bytesStatus[6] = bytCRC[0];
+            bytesStatus[7] = bytCRC[1];
 
             CommonData.InsertList(bytesStatus);
 
@@ -240,9 +240,9 @@ namespace SmartFlow
 
 
             uint crc16 = CRC.crc16tablefast(bytesStatus, 6);
-            byte[] b = System.BitConverter.GetBytes(crc16);
-            bytesStatus[6] = b[0];
-            bytesStatus[7] = b[1];
+            byte[] bytCRC = System.BitConverter.GetBytes(crc16);
+            bytesStatus[6] = bytCRC[0];
+            bytesStatus[7] = bytCRC[1];
             CommonData.InsertList(bytesStatus);
         }
 
@@ -287,9 +287,9 @@ namespace SmartFlow
             bytesStatus[14] = 0x00;
 
             uint crc16 = CRC.crc16tablefast(bytesStatus, 15);
-            byte[] b = System.BitConverter.GetBytes(crc16);
-            bytesStatus[15] = b[0];
-            bytesStatus[16] = b[1];
+            byte[] bytCRC = System.BitConverter.GetBytes(crc16);
+            bytesStatus[15] = bytCRC[0];
+            bytesStatus[16] = bytCRC[1];
 
             CommonData.InsertList(bytesStatus);
         }
@@ -324,9 +324,9 @@ namespace SmartFlow
 
 
             uint crc16 = CRC.crc16tablefast(bytesStatus, 6);
-            byte[] bytes = System.BitConverter.GetBytes(crc16);
-            bytesStatus[6] = bytes[0];
-            bytesStatus[7] = bytes[1];
+            byte[] bytCRC = System.BitConverter.GetBytes(crc16);
+            bytesStatus[6] = bytCRC[0];
+            bytesStatus[7] = bytCRC[1];
 
             CommonData.InsertList(bytesStatus);
         }

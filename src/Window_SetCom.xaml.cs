@@ -29,7 +29,7 @@ namespace SmartFlow
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             //初始化COM口，波特率列表
-            var stPorts1 = ComData.MulGetHardwareInfo(ComData.HardwareEnum.Win32_PnPEntity, "Name");
+            var stDeviceNames = ComData.MulGetHardwareInfo(ComData.HardwareEnum.Win32_PnPEntity, "Name");
             // Port names decide whether any port exists; the combo instead shows the friendlier
             // device names, such as "USB Serial Port (COM3)".
             var stPorts = System.IO.Ports.SerialPort.GetPortNames();
@@ -40,24 +40,24 @@ namespace SmartFlow
                 Close();
                 return;
             }
-            Combo_Com.ItemsSource = stPorts1;
+            Combo_Com.ItemsSource = stDeviceNames;
             Combo_Com.SelectedIndex = 0;
 
             if (ComData._SerialPort1 != null)
             {
                 if (!String.IsNullOrEmpty(ComData._SerialPort1.PortName))
                 {
-                    foreach (var m1 in stPorts)
+                    foreach (var stPort in stPorts)
                     {
-                        if (m1 == ComData._SerialPort1.PortName)
+                        if (stPort == ComData._SerialPort1.PortName)
                         {
-                            foreach (var m2 in stPorts1)
+                            foreach (var stDeviceName in stDeviceNames)
                             {
                                 // The saved port is matched by its "(COMn)" part inside the
                                 // display name.
-                                if (m2.Contains("(" + m1 + ")"))
+                                if (stDeviceName.Contains("(" + stPort + ")"))
                                 {
-                                    Combo_Com.SelectedValue = m2;
+                                    Combo_Com.SelectedValue = stDeviceName;
                                     break;
                                 }
                             }
@@ -121,13 +121,13 @@ namespace SmartFlow
             var stComPort = (string)(Combo_Com.SelectedValue);
             // Pulls "COM3" out of "USB Serial Port (COM3)"; if either bracket is missing, the
             // method returns and the port stays as it was.
-            int n1 = stComPort.IndexOf("(COM");
-            int n2 = stComPort.IndexOf(")", Math.Max(n1, 0), StringComparison.CurrentCultureIgnoreCase);
-            if (n1 < 0 || n2 < 0) { return; }
-            var n3 = n2 - (n1 + 1);
-            if (n3 <= 0)
+            int iStart = stComPort.IndexOf("(COM");
+            int iEnd = stComPort.IndexOf(")", Math.Max(iStart, 0), StringComparison.CurrentCultureIgnoreCase);
+            if (iStart < 0 || iEnd < 0) { return; }
+            var iLength = iEnd - (iStart + 1);
+            if (iLength <= 0)
                 return;
-            stComPort = stComPort.Substring(n1 + 1, n3);
+            stComPort = stComPort.Substring(iStart + 1, iLength);
 
 
             var strComBaudRate = (string)(Combo_Bate.SelectedValue);
@@ -206,10 +206,10 @@ namespace SmartFlow
             }
 
             uint crc16 = CRC.crc16tablefast(bytesStatus, 6);
-            byte[] b = System.BitConverter.GetBytes(crc16);
+            byte[] bytCRC = System.BitConverter.GetBytes(crc16);
 
-            bytesStatus[6] = b[0];
-            bytesStatus[7] = b[1];
+            bytesStatus[6] = bytCRC[0];
+            bytesStatus[7] = bytCRC[1];
 
             // Written at once rather than queued, since the port changes rate right after; the
             // send interval follows so the device answers before the next frame.

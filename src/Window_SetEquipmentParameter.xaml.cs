@@ -158,11 +158,11 @@ namespace SmartFlow
             Bytes_Get_Address[4] = (byte)0x00;
             Bytes_Get_Address[5] = (byte)0x01;
             // The frame is six bytes plus a CRC over those six. BitConverter follows the machine
-            // byte order, so on little-endian hardware crc1[0] is the low byte and is sent first.
-            uint i1 = CRC.crc16tablefast(Bytes_Get_Address, 6);
-            byte[] crc1 = BitConverter.GetBytes(i1);
-            Bytes_Get_Address[6] = crc1[0];
-            Bytes_Get_Address[7] = crc1[1];
+            // byte order, so on little-endian hardware bytCRC[0] is the low byte and is sent first.
+            uint crc16 = CRC.crc16tablefast(Bytes_Get_Address, 6);
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            Bytes_Get_Address[6] = bytCRC[0];
+            Bytes_Get_Address[7] = bytCRC[1];
 
             // The read frame never varies, so an identical request already in the queue is not
             // added a second time.
@@ -229,10 +229,10 @@ namespace SmartFlow
             // 0xC8. Within 1 to 255 the high byte is always zero.
             Bytes_Set_Address[4] = (byte)((iAddress >> 8) & 0xFF);
             Bytes_Set_Address[5] = (byte)(iAddress & 0xFF);
-            uint i1 = CRC.crc16tablefast(Bytes_Set_Address, 6);
-            byte[] crc1 = BitConverter.GetBytes(i1);
-            Bytes_Set_Address[6] = crc1[0];
-            Bytes_Set_Address[7] = crc1[1];
+            uint crc16 = CRC.crc16tablefast(Bytes_Set_Address, 6);
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            Bytes_Set_Address[6] = bytCRC[0];
+            Bytes_Set_Address[7] = bytCRC[1];
             // The reply is awaited only once the frame is queued.
             _bIsWait = true;
             this._dtStartTime = DateTime.Now;//当前时间
@@ -323,10 +323,10 @@ namespace SmartFlow
             Bytes_Set_BautRate[3] = (byte)0x01;//波特率
             Bytes_Set_BautRate[4] = (byte)0x00;
             Bytes_Set_BautRate[5] = (byte)iBautRateIndex;
-            uint i1 = CRC.crc16tablefast(Bytes_Set_BautRate, 6);
-            byte[] crc1 = BitConverter.GetBytes(i1);
-            Bytes_Set_BautRate[6] = crc1[0];
-            Bytes_Set_BautRate[7] = crc1[1];
+            uint crc16 = CRC.crc16tablefast(Bytes_Set_BautRate, 6);
+            byte[] bytCRC = BitConverter.GetBytes(crc16);
+            Bytes_Set_BautRate[6] = bytCRC[0];
+            Bytes_Set_BautRate[7] = bytCRC[1];
 
 
             // An identical pending baud-rate frame is not queued twice. Frames for a different
