@@ -776,7 +776,6 @@ namespace SmartFlow
             string s = (date ?? "").ToString();
             //尝试转换成日期格式
             DateTime outTime;
-            outTime = default(DateTime);
             if (DateTime.TryParse(s, out outTime))
             {
                 return outTime;
@@ -800,12 +799,9 @@ namespace SmartFlow
                     string[] list = s.Split(flag.ToCharArray());
                     // Parts are read as month, day, year in that order. Convert.ToInt32 drops
                     // leading zeros, so "05" becomes "5" here and is padded again further down.
-                    int first = Convert.ToInt32(list[2]);
-                    int second = Convert.ToInt32(list[0]);
-                    int three = Convert.ToInt32(list[1]);
-                    string year = Convert.ToString(first);
-                    string month = Convert.ToString(second);
-                    string day = Convert.ToString(three);
+                    string year = Convert.ToString(Convert.ToInt32(list[2]));
+                    string month = Convert.ToString(Convert.ToInt32(list[0]));
+                    string day = Convert.ToString(Convert.ToInt32(list[1]));
                     //如果第一个字符传是4位，说明是年份在最前，就是以"yyyy-mm-dd"的形式。
                     if (month.Length == 4)
                     {
@@ -849,7 +845,6 @@ namespace SmartFlow
             string s = (d ?? "").ToString();
 
             decimal outValue;
-            outValue = default(decimal);
             if (decimal.TryParse(s, out outValue))
             {
                 return outValue;

@@ -114,9 +114,7 @@ namespace SmartFlow
         {
             // Inverted result: true means the batch name is free (no rows), false means it already
             // exists or the check could not run.
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return false;
+            if (!CheckOffLineDB()) return false;
 
             SQLiteConnection oleConn = null;
             try
@@ -174,9 +172,7 @@ namespace SmartFlow
         {
             // Runs the given SQL text as is, with no parameters, so any values must already be
             // part of the string.
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return false;
+            if (!CheckOffLineDB()) return false;
 
             SQLiteConnection oleConn = null;
             try
@@ -224,9 +220,7 @@ namespace SmartFlow
         /// <returns></returns>
         public static bool OffLine_InsertLog(ExportData exportData)
         {
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return false;
+            if (!CheckOffLineDB()) return false;
 
             SQLiteConnection oleConn = null;
             try
@@ -280,9 +274,7 @@ namespace SmartFlow
         {
             // Returns one entry per distinct batch name, or null when the table is empty or the
             // query fails, never an empty collection.
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return null;
+            if (!CheckOffLineDB()) return null;
 
             SQLiteConnection oleConn = null;
             try
@@ -343,9 +335,7 @@ namespace SmartFlow
         {
             // listBatch must be non-null; each name gives one LogData with the earliest and latest
             // RecordTime of that batch.
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return null;
+            if (!CheckOffLineDB()) return null;
 
             SQLiteConnection oleConn = null;
             try
@@ -425,9 +415,7 @@ namespace SmartFlow
             // chunks instead.
             ObservableCollection<ExportData> listExportData = new ObservableCollection<ExportData>();
 
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return null;
+            if (!CheckOffLineDB()) return null;
 
             SQLiteConnection oleConn = null;
             try
@@ -492,9 +480,7 @@ namespace SmartFlow
         {
             // Returns the batch row count, or 0 when the name is unknown, the value cannot be
             // parsed or the query fails.
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return 0;
+            if (!CheckOffLineDB()) return 0;
 
             SQLiteConnection oleConn = null;
             try
@@ -575,9 +561,7 @@ namespace SmartFlow
             // 200..299.
             ObservableCollection<ExportData> listExportData = new ObservableCollection<ExportData>();
 
-            bool bCheck;
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return null;
+            if (!CheckOffLineDB()) return null;
 
             SQLiteConnection oleConn = null;
             try
@@ -645,10 +629,7 @@ namespace SmartFlow
         {
             // Returns null in all normal cases, because a DELETE yields no result rows; only a
             // failure or success of the delete itself is not reported.
-            bool bCheck;
-
-            bCheck = CheckOffLineDB();
-            if (!bCheck) return null;
+            if (!CheckOffLineDB()) return null;
 
             SQLiteConnection oleConn = null;
             try

@@ -203,7 +203,6 @@ namespace SmartFlow
             AutoControl model = new AutoControl(0, 0);
             ChanelData _model = (ChanelData)this.DataContext;
             _model.List_AutoControl.Add(model);
-            int iIndex = _model.List_AutoControl.IndexOf(model);
             this.RefreshList();
         }
         private void Click_RemoveItem(object sender, System.Windows.RoutedEventArgs e)
@@ -212,7 +211,6 @@ namespace SmartFlow
             System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
             AutoControl model = (AutoControl)btn.DataContext;
             ChanelData _model = (ChanelData)this.DataContext;
-            int iIndex = _model.List_AutoControl.IndexOf(model);
             _model.List_AutoControl.Remove(model);
             this.RefreshList();
         }

@@ -422,7 +422,6 @@ namespace SmartFlow
                         // the whole call returns null instead of a partial list.
                         strs.Add(hardInfo.Properties[propKey].Value.ToString());
                     }
-                    searcher.Dispose();
                 }
                 return strs.ToArray();
             }
@@ -870,7 +869,6 @@ namespace SmartFlow
                     if (CommonData._bIsLoaded) SystemErrorInformation(ex.Message);
                     return;
                 }
-                finally { }
             }
         }
         /// <summary>
@@ -897,7 +895,6 @@ namespace SmartFlow
                 {
                     Common_LogHelper.WriteLine(ex.Message);
                 }
-                finally { }
             }
         }
         #endregion 函数

@@ -51,7 +51,6 @@ namespace SmartFlow
                 sheetName = this._Str_SheetName,
                 filePath = this._Str_filePath
             };
-            Common_ExportExcel common_ExportExcel = new Common_ExportExcel();
             Thread thExport = new Thread(new ParameterizedThreadStart(Common_ExportExcel.ExportToExcelByPageForThread));
             // A background thread does not keep the process running after the last window closes.
             thExport.IsBackground = true;//改为后台线程，杜绝当线程未结束时，界面点击关闭时，子线程仍在运行
@@ -94,7 +93,7 @@ namespace SmartFlow
             {
                 if (step <= _iCount)
                 {
-                    this.MainProcess.Value = (double)step;
+                    this.MainProcess.Value = step;
                     this.lab_Title.Content = title;
                     this.lab_Process.Content = step.ToString() + " / " + _iCount.ToString();
                 }

@@ -77,7 +77,6 @@ namespace SmartFlow
         //window加载事件
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            var model = (ChanelData)(DataContext);
             Combo_Range.ItemsSource = _List_Range;
             Combo_Range.SelectedIndex = 0;
         }

@@ -151,12 +151,12 @@ namespace SmartFlow
         {
             //获取DTU通信地址
             byte[] Bytes_Get_Address = new byte[8];
-            Bytes_Get_Address[0] = (byte)0xFE;
-            Bytes_Get_Address[1] = (byte)0x03;
-            Bytes_Get_Address[2] = (byte)0x00;
-            Bytes_Get_Address[3] = (byte)0x00;
-            Bytes_Get_Address[4] = (byte)0x00;
-            Bytes_Get_Address[5] = (byte)0x01;
+            Bytes_Get_Address[0] = 0xFE;
+            Bytes_Get_Address[1] = 0x03;
+            Bytes_Get_Address[2] = 0x00;
+            Bytes_Get_Address[3] = 0x00;
+            Bytes_Get_Address[4] = 0x00;
+            Bytes_Get_Address[5] = 0x01;
             // The frame is six bytes plus a CRC over those six. BitConverter follows the machine
             // byte order, so on little-endian hardware bytCRC[0] is the low byte and is sent first.
             uint crc16 = CRC.crc16tablefast(Bytes_Get_Address, 6);
@@ -221,10 +221,10 @@ namespace SmartFlow
         {
             //设置DTU通信地址
             byte[] Bytes_Set_Address = new byte[8];
-            Bytes_Set_Address[0] = (byte)0xFE;
-            Bytes_Set_Address[1] = (byte)0x06;
-            Bytes_Set_Address[2] = (byte)0x00;
-            Bytes_Set_Address[3] = (byte)0x00;//地址
+            Bytes_Set_Address[0] = 0xFE;
+            Bytes_Set_Address[1] = 0x06;
+            Bytes_Set_Address[2] = 0x00;
+            Bytes_Set_Address[3] = 0x00;//地址
             // The value is split high byte then low byte; for address 200 the bytes are 0x00 and
             // 0xC8. Within 1 to 255 the high byte is always zero.
             Bytes_Set_Address[4] = (byte)((iAddress >> 8) & 0xFF);
@@ -318,10 +318,10 @@ namespace SmartFlow
             byte[] Bytes_Set_BautRate = new byte[8];
             // The cast is lossless because EventSetBautRate limits the address to 1 to 255.
             Bytes_Set_BautRate[0] = (byte)iAddress;
-            Bytes_Set_BautRate[1] = (byte)0x06;
-            Bytes_Set_BautRate[2] = (byte)0x00;
-            Bytes_Set_BautRate[3] = (byte)0x01;//波特率
-            Bytes_Set_BautRate[4] = (byte)0x00;
+            Bytes_Set_BautRate[1] = 0x06;
+            Bytes_Set_BautRate[2] = 0x00;
+            Bytes_Set_BautRate[3] = 0x01;//波特率
+            Bytes_Set_BautRate[4] = 0x00;
             Bytes_Set_BautRate[5] = (byte)iBautRateIndex;
             uint crc16 = CRC.crc16tablefast(Bytes_Set_BautRate, 6);
             byte[] bytCRC = BitConverter.GetBytes(crc16);
