@@ -74,7 +74,7 @@ namespace SmartFlow
             ICellStyle style = workbook.CreateCellStyle();
             style.Alignment = HorizontalAlignment.Center;
             style.VerticalAlignment = VerticalAlignment.Center;
-            style.FillForegroundColor = 50;
+            style.FillForegroundColor = HSSFColor.Lime.Index;
             style.FillPattern = FillPattern.SolidForeground;
             style.BorderLeft = BorderStyle.Thin;
             style.BorderRight = BorderStyle.Thin;
@@ -88,7 +88,7 @@ namespace SmartFlow
             ICellStyle doubleCellStyle = workbook.CreateCellStyle();
             doubleCellStyle.Alignment = HorizontalAlignment.Center;
             doubleCellStyle.VerticalAlignment = VerticalAlignment.Center;
-            doubleCellStyle.FillForegroundColor = 50;
+            doubleCellStyle.FillForegroundColor = HSSFColor.Lime.Index;
             doubleCellStyle.FillPattern = FillPattern.SolidForeground;
             doubleCellStyle.BorderLeft = BorderStyle.Thin;
             doubleCellStyle.BorderRight = BorderStyle.Thin;
@@ -318,7 +318,7 @@ namespace SmartFlow
             ICellStyle style = workbook.CreateCellStyle();
             style.Alignment = HorizontalAlignment.Center; //水平居中
             style.VerticalAlignment = VerticalAlignment.Center; //垂直居中
-            style.FillForegroundColor = 50;
+            style.FillForegroundColor = HSSFColor.Lime.Index;
             style.FillPattern = FillPattern.SolidForeground;
             //设置边框
             style.BorderLeft = BorderStyle.Thin;
@@ -413,7 +413,7 @@ namespace SmartFlow
             ICellStyle style = workbook.CreateCellStyle();
             style.Alignment = HorizontalAlignment.Center;
             style.VerticalAlignment = VerticalAlignment.Center;
-            style.FillForegroundColor = 50;
+            style.FillForegroundColor = HSSFColor.Lime.Index;
             style.FillPattern = FillPattern.SolidForeground;
             style.BorderLeft = BorderStyle.Thin;
             style.BorderRight = BorderStyle.Thin;
@@ -427,7 +427,7 @@ namespace SmartFlow
             ICellStyle doubleCellStyle = workbook.CreateCellStyle();
             doubleCellStyle.Alignment = HorizontalAlignment.Center;
             doubleCellStyle.VerticalAlignment = VerticalAlignment.Center;
-            doubleCellStyle.FillForegroundColor = 50;
+            doubleCellStyle.FillForegroundColor = HSSFColor.Lime.Index;
             doubleCellStyle.FillPattern = FillPattern.SolidForeground;
             doubleCellStyle.BorderLeft = BorderStyle.Thin;
             doubleCellStyle.BorderRight = BorderStyle.Thin;
@@ -750,7 +750,7 @@ namespace SmartFlow
             //从人类的角度来看，数字26是最大Z。但从数拉的角度来看，26是从来没有实现，是假的数字，所以A到Z应加1
 
             //(index - 1) / 26，这样的话，AZ-AZ之間的除法数刚好是0到25的在26个数量级之内，而不经常-1的话，会是BA到BZ是26-51.因此，前两位数是这个计算问题。
-            for (; index > 0; index = (index - 1) / 26)
+            for (; index > 0; index = (index - 1) / LETTER_COUNT)
             {
                 int remainder = index % LETTER_COUNT;//取余数
                 if (remainder == 0) remainder = LETTER_COUNT;
